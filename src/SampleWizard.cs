@@ -991,7 +991,7 @@ namespace InstallWizard.SampleWizard
 	                btnResetDownloadMobileSmarts.Text);
 	        else
 	            lblMSSetupOnlineStatus.Text = "Загрузка платформы с сайта...";
-            _downloadFile("http://vendor.example/downloads/MobileSMARTS.msi", _msPlatformDestFileName, DownloadFileType.MobileSmartsPlatform);
+            _downloadFile(System.Configuration.ConfigurationManager.AppSettings["SiteUrl"] + "downloads/MobileSMARTS.msi", _msPlatformDestFileName, DownloadFileType.MobileSmartsPlatform);
 	        return _msPlatformDestFileName;
 	    }
 

@@ -484,6 +484,8 @@ namespace InstallWizard.SampleWizard
                     return radioShopMini.Text;
                 else if (radioShopStandard.Checked)
                     return radioShopStandard.Text;
+                else if (radioButtonProf.Checked)
+                    return radioButtonProf.Text;
                 else
                     return "";
             }

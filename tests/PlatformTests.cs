@@ -61,11 +61,11 @@ namespace InstallWizard.Tests
         public void CurrentPlatformGoesStraightToFinish()
         {
             InstallPlatform("3.2.0.0");
-            ToInstallType("radioShopStandard");
+            ToInstallType("radioButtonProf");
             Find<RadioButton>("radioInstallTypeServer").Checked = true;
             Click("Далее >");
             Assert.Equal("pageFinish", Page);
-            Assert.Equal("Далее будет создана база Wi-Fi драйвер.\r\n\r\nДля продолжения нажмите кнопку ОК.",
+            Assert.Equal("Далее будет создана база Wi-Fi драйвер ПРОФ.\r\n\r\nДля продолжения нажмите кнопку ОК.",
                 Wizard.SelectedPage.Description);
             Assert.False(Wizard.BackEnabled);
         }
@@ -99,7 +99,7 @@ namespace InstallWizard.Tests
 
             Click("OK");
             Assert.False(Form.Visible);
-            WaitFor(() => File.Exists(log));
+            WaitFor(() => File.Exists(log) && File.ReadAllText(log).EndsWith(Environment.NewLine));
             Assert.Equal("Driver1CWiFi.exe SilentInstallTemplate newappmode=RemoteServer", File.ReadAllText(log).Trim());
         }
 

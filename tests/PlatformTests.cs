@@ -65,6 +65,7 @@ namespace InstallWizard.Tests
             Find<RadioButton>("radioInstallTypeServer").Checked = true;
             Click("Далее >");
             Assert.Equal("pageFinish", Page);
+            Assert.Equal("Загрузка платформы с сайта...\r\n\r\n\r\n", Find<Label>("lblMSSetupOnlineStatus").Text); // the platform page was skipped
             Assert.Equal("Далее будет создана база Wi-Fi драйвер ПРОФ.\r\n\r\nДля продолжения нажмите кнопку ОК.",
                 Wizard.SelectedPage.Description);
             Assert.False(Wizard.BackEnabled);

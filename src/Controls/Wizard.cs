@@ -71,7 +71,7 @@ namespace InstallWizard.Controls
 
         public WizardPage SelectedPage
         {
-            get { return _pages.Count == 0 ? null : _pages[_selectedIndex]; }
+            get { return _pages[_selectedIndex]; }
         }
 
         public bool NextEnabled

@@ -448,17 +448,18 @@ namespace InstallWizard.SampleWizard
         {
             try
             {
+                bool installed = true;
                 if (radioShopMini.Checked)
                 {
-                    _installMSKonfa(Common.Driver1C);
+                    installed = _installMSKonfa(Common.Driver1C);
                 }
                 else if (radioShopStandard.Checked)
                 {
-                    _installMSKonfa(Common.Driver1CWiFi);
+                    installed = _installMSKonfa(Common.Driver1CWiFi);
                 }
                 else if (radioButtonProf.Checked)
                 {
-                    _installMSKonfa(Common.Driver1CWiFiProf);
+                    installed = _installMSKonfa(Common.Driver1CWiFiProf);
                 }
                 else
                 {
@@ -466,6 +467,8 @@ namespace InstallWizard.SampleWizard
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     this.Close();
                 }
+                if (!installed)
+                    throw new Exception("Шаблон базы данных Mobile SMARTS не установлен.");
                 
             }
             catch (Exception)

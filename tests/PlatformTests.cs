@@ -104,6 +104,28 @@ namespace InstallWizard.Tests
             Assert.Equal("Driver1CWiFi.exe SilentInstallTemplate newappmode=RemoteServer", File.ReadAllText(log).Trim());
         }
 
+        [Fact]
+        public void FinishReportsATemplateInstallerThatCannotBeWritten()
+        {
+            string installer = Path.Combine(Path.GetTempPath(), "Driver1CWiFi.exe");
+            File.Delete(installer);
+            Directory.CreateDirectory(installer); // a folder in the installer's place
+            try
+            {
+                InstallPlatform("3.2.0.0");
+                ToInstallType("radioShopStandard");
+                Find<RadioButton>("radioInstallTypeClient").Checked = true;
+                Click("Далее >");
+                Func<string> caption = AnswerDialog(DialogResult.OK);
+                Click("OK");
+                Assert.Equal("Ошибка", caption());
+            }
+            finally
+            {
+                Directory.Delete(installer);
+            }
+        }
+
         private static void Signal(string signal)
         {
             Process.Start("kill", "-" + signal + " " + Environment.GetEnvironmentVariable("SITE_PID")).WaitForExit();

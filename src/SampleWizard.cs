@@ -964,7 +964,7 @@ namespace InstallWizard.SampleWizard
 
             th.IsBackground = true;
             th.Start();
-            var joined = th.Join(20000); // ждем 20 секунд как max
+            th.Join(20000); // ждем 20 секунд как max
             Cursor.Current = Cursors.Arrow;
 
             if (newVer == null)

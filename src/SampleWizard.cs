@@ -924,8 +924,7 @@ namespace InstallWizard.SampleWizard
             if (checkOnlyAvaibility)
             {
                 checkMSIPlatformAndVersion = null;
-                FindInstallApps.InstalledAppInfo appInfo1 = new FindInstallApps().FindApp(Common.MOBILE_SMARTS_MSI_PRODUCT_ID);
-                return appInfo1 != null;
+                return new FindInstallApps().FindApp(Common.MOBILE_SMARTS_MSI_PRODUCT_ID) != null;
             }
 
             if (checkMSIPlatformAndVersion.HasValue)

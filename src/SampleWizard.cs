@@ -1008,7 +1008,7 @@ namespace InstallWizard.SampleWizard
 
             _wc.DownloadFileCompleted += wc_DownloadFileCompleted;
             _wc.DownloadProgressChanged += wc_DownloadProgressChanged;
-            _wc.DownloadFileAsync(new Uri(url), destFile, DownloadFileType.MobileSmartsPlatform);
+            _wc.DownloadFileAsync(new Uri(url), destFile, fileType);
 	    }
 
         private void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
